@@ -5,12 +5,6 @@ using Microsoft.Xna.Framework;
 namespace BrariRa.Pong
 {
     /// <summary>
-    /// Called with the paddle that has just become the ball's owner.
-    /// </summary>
-    public delegate void BallPaddleCollisionHandler(Paddle newOwner);
-    public delegate void CheatEventHandler(object Sender, CheatEventArgs e);
-
-    /// <summary>
     /// Ball is the cube object that players will hit back and forth. 
     /// Ball overrides the Collide function in PhysicalObject to support further logic.
     /// </summary>

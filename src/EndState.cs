@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 
 namespace BrariRa.Pong
 {
@@ -129,18 +128,18 @@ namespace BrariRa.Pong
                 // The batch restarts for each player so the paddle effect covers only that
                 // player's paddle draw.
                 spriteBatch.End();
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, paddleEffect);
                 // Each seat gets its own playerNum value passed to the paddle shader; anything
                 // other than players one to three takes the last value.
-                if (player.paddle.PlayerIndex == PlayerIndex.One)
+                if (player.paddle.PlayerIndex == (int)PlayerIndex.One)
                 {
                     paddleEffect.Parameters["playerNum"].SetValue(.5f);
                 }
-                else if (player.paddle.PlayerIndex == PlayerIndex.Two)
+                else if (player.paddle.PlayerIndex == (int)PlayerIndex.Two)
                 {
                     paddleEffect.Parameters["playerNum"].SetValue(1.5f);
                 }
-                else if (player.paddle.PlayerIndex == PlayerIndex.Three)
+                else if (player.paddle.PlayerIndex == (int)PlayerIndex.Three)
                 {
                     paddleEffect.Parameters["playerNum"].SetValue(2.5f);
                 }
@@ -149,14 +148,10 @@ namespace BrariRa.Pong
                     paddleEffect.Parameters["playerNum"].SetValue(3.5f);
                 }
                 paddleEffect.Parameters["pulse"].SetValue(.5f);
-                paddleEffect.Begin();
-                paddleEffect.CurrentTechnique.Passes[0].Begin();
                 spriteBatch.Draw(paddleSprite.Texture, new Rectangle((int)(playerRectangles[player].X + playerRectangles[player].Width * 0.2f), (int)(playerRectangles[player].Y + playerRectangles[player].Height * 0.3f),
                     (int)(playerRectangles[player].Width * 0.6f), (int)(2*playerRectangles[player].Width /4)), paddleSprite.SourceRectangle, Color.White, 0f,
                     new Vector2(0, (float)paddleSprite.SourceRectangle.Height), SpriteEffects.FlipVertically, 0f);
-                paddleEffect.CurrentTechnique.Passes[0].End();
                 spriteBatch.End();
-                paddleEffect.End();
                 spriteBatch.Begin();
                 spriteBatch.DrawString(font, player.Name, playerNamePositions[player], Color.White, 0f, new Vector2(font.MeasureString(player.Name).X / 2, font.MeasureString(player.Name).Y / 2), scale, SpriteEffects.None, 0f);
 

@@ -82,7 +82,7 @@ namespace BrariRa.Pong
 
             // Placeholder effect so the field is set; Render loads the intro effect before its
             // first draw.
-            effect = new BasicEffect(game.GraphicsDevice, null);
+            effect = new BasicEffect(game.GraphicsDevice);
             // Two quads of two triangles each: a small logo quad at z 0 and a large backdrop at z
             // -3.
             indices = new int[] { 0, 1, 3, 0, 3, 2, 4, 5, 7, 4, 7, 6 };
@@ -97,7 +97,7 @@ namespace BrariRa.Pong
             vertices[6] = new VertexPositionNormalTexture(new Vector3(-10f, -10f, -3f), new Vector3(0f, 0f, 1f), new Vector2(0f, 1f));
             vertices[7] = new VertexPositionNormalTexture(new Vector3(10f, -10f, -3f), new Vector3(0f, 0f, 1f), new Vector2(1f, 1f));
             
-            vertexDeclaration = new VertexDeclaration(game.GraphicsDevice, VertexPositionNormalTexture.VertexElements);
+            vertexDeclaration = VertexPositionNormalTexture.VertexDeclaration;
             world = Matrix.Identity;
             // Camera sits 5 units out on the z axis looking toward the origin.
             view = Matrix.CreateLookAt(5 * Vector3.UnitZ, Vector3.Forward, Vector3.Up);
@@ -181,13 +181,11 @@ namespace BrariRa.Pong
                 isLoaded = true;
             }
 
-            game.GraphicsDevice.RenderState.CullMode = CullMode.None;
-            game.GraphicsDevice.VertexDeclaration = vertexDeclaration;
+            game.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
             game.GraphicsDevice.Clear(backgroundColor);
             // Depth is off so draw order alone decides what shows.
-            game.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
-            game.GraphicsDevice.RenderState.DepthBufferEnable = false;
+            game.GraphicsDevice.DepthStencilState = DepthStencilState.None;
 
             effect.Parameters["World"].SetValue(world);
             effect.Parameters["View"].SetValue(view);
@@ -196,19 +194,14 @@ namespace BrariRa.Pong
             effect.Parameters["alpha"].SetValue(opacity);
             effect.Parameters["backgroundColor"].SetValue(backgroundColor.ToVector4());
 
-            effect.Begin();
-
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
 
                 // Draws only the first four vertices and two triangles, so just the logo quad is
                 // rendered.
-                game.GraphicsDevice.DrawUserIndexedPrimitives<VertexPositionNormalTexture>(PrimitiveType.TriangleList, vertices, 0, 4, indices, 0, 2);
-                
-                pass.End();
+                game.GraphicsDevice.DrawUserIndexedPrimitives<VertexPositionNormalTexture>(PrimitiveType.TriangleList, vertices, 0, 4, indices, 0, 2, vertexDeclaration);
             }
-            effect.End();
 
             // draw the copyright stuff
             spriteBatch.Begin();
@@ -248,7 +241,7 @@ namespace BrariRa.Pong
 
         private void Load()
         {
-            game.GraphicsDevice.RenderState.CullMode = CullMode.None;
+            game.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
             logo = content.Load<Texture2D>("logo");
             effect = content.Load<Effect>("introEffect");

@@ -309,7 +309,7 @@ namespace BrariRa.Pong
                         parentState: this,
                         game: this.game,
                         world: this.world,
-                        initialReady: true);
+                        isFirstReady: true);
                 }
                 else
                 {
@@ -318,7 +318,7 @@ namespace BrariRa.Pong
                         parentState: this,
                         game: this.game,
                         world: this.world,
-                        initialReady: false);
+                        isFirstReady: false);
                 }
             }
             #endregion
@@ -417,7 +417,7 @@ namespace BrariRa.Pong
              * - Since data is not updated here, multihreading can occur
              * */
 
-            this.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Texture, SaveStateMode.None);
+            this.spriteBatch.Begin(SpriteSortMode.Texture, BlendState.AlphaBlend);
             spriteBatch.GraphicsDevice.Clear(Color.Black);
 
             #region Background
@@ -446,9 +446,7 @@ namespace BrariRa.Pong
                 // in the right direction for per-pixel gravity.
                 #region Bottom Planet - Player 1
                 gravityEffect.Parameters["power"].SetValue(this.gravityPower1);
-                this.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
-                gravityEffect.Begin();
-                pass.Begin();
+                this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, gravityEffect);
                 // The planet image is chosen by the owner's current Damage, so each level of
                 // damage shows a more wrecked planet.
                 temp = planetDictionary[PaddleToPlayer(world.BottomPaddle).Damage];
@@ -463,16 +461,12 @@ namespace BrariRa.Pong
                     origin: origin,
                     effects: SpriteEffects.None,
                     layerDepth: .9f);
-                pass.End();
                 this.spriteBatch.End();
-                gravityEffect.End();
                 #endregion
 
                 #region Top Planet - Player 2
                 gravityEffect.Parameters["power"].SetValue(this.gravityPower2);
-                this.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
-                gravityEffect.Begin();
-                pass.Begin();
+                this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, gravityEffect);
                 temp = planetDictionary[PaddleToPlayer(world.TopPaddle).Damage];
                 origin.X = temp.SourceRectangle.Width / 2;
                 origin.Y = temp.SourceRectangle.Height / 2;
@@ -485,16 +479,12 @@ namespace BrariRa.Pong
                     origin: origin,
                     effects: SpriteEffects.None,
                     layerDepth: .9f);
-                pass.End();
                 this.spriteBatch.End();
-                gravityEffect.End();
                 #endregion
 
                 #region Left Planet - Player 3
                 gravityEffect.Parameters["power"].SetValue(this.gravityPower3);
-                this.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
-                gravityEffect.Begin();
-                pass.Begin();
+                this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, gravityEffect);
                 temp = planetDictionary[PaddleToPlayer(world.LeftPaddle).Damage];
                 origin.X = temp.SourceRectangle.Width / 2;
                 origin.Y = temp.SourceRectangle.Height / 2;
@@ -507,16 +497,12 @@ namespace BrariRa.Pong
                     origin: origin,
                     effects: SpriteEffects.None,
                     layerDepth: .9f);
-                pass.End();
                 this.spriteBatch.End();
-                gravityEffect.End();
                 #endregion
 
                 #region Right Planet - Player 4
                 gravityEffect.Parameters["power"].SetValue(this.gravityPower4);
-                this.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
-                gravityEffect.Begin();
-                pass.Begin();
+                this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, gravityEffect);
                 temp = planetDictionary[PaddleToPlayer(world.RightPaddle).Damage];
                 origin.X = temp.SourceRectangle.Width / 2;
                 origin.Y = temp.SourceRectangle.Height / 2;
@@ -529,15 +515,13 @@ namespace BrariRa.Pong
                     origin: origin,
                     effects: SpriteEffects.None,
                     layerDepth: .9f);
-                pass.End();
                 this.spriteBatch.End();
-                gravityEffect.End();
                 #endregion
         } // Closes foreach effect pass
      
             #endregion
             #region Renders the objects in the game space
-            this.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Texture, SaveStateMode.None);
+            this.spriteBatch.Begin(SpriteSortMode.Texture, BlendState.AlphaBlend);
 
             for (int i = 0; i < this.world.Balls.Count; i++)
             {
@@ -639,13 +623,11 @@ namespace BrariRa.Pong
             // in its own outward direction.
             destination.Y += (int)(playingArea.Height * .04f);
             
-            this.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, paddleEffect);
             // Player numbers are passed as index + 0.5 (0.5, 1.5, 2.5, 3.5), so the shader
             // receives a value in the middle of each player's slot.
             paddleEffect.Parameters["playerNum"].SetValue((float)(0 + .5));
             paddleEffect.Parameters["pulse"].SetValue(this.secondAccumulator);
-            paddleEffect.Begin();
-            paddleEffect.CurrentTechnique.Passes[0].Begin();
             this.spriteBatch.Draw(temp.Texture,
                 destination, // rect
                 temp.SourceRectangle,
@@ -655,9 +637,7 @@ namespace BrariRa.Pong
                 SpriteEffects.None,
                 0f // depth
                 );
-            paddleEffect.CurrentTechnique.Passes[0].End();
             this.spriteBatch.End();
-            paddleEffect.End();
             #endregion
 
             #region Paddles - Up Player - Player 2
@@ -678,11 +658,9 @@ namespace BrariRa.Pong
             CreatePaddleRect(world.TopPaddle.IsExpanded, minPaddleDim, ref origin, ref destination);
             destination.Y -= (int)(playingArea.Height * .04f);
 
-            this.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, paddleEffect);
             paddleEffect.Parameters["playerNum"].SetValue((float)(1 + .5));
             paddleEffect.Parameters["pulse"].SetValue(this.secondAccumulator);
-            paddleEffect.Begin();
-            paddleEffect.CurrentTechnique.Passes[0].Begin();
             this.spriteBatch.Draw(temp.Texture,
                 destination, // rect
                 temp.SourceRectangle,
@@ -692,9 +670,7 @@ namespace BrariRa.Pong
                 SpriteEffects.None,
                 0f // depth
                 );
-            paddleEffect.CurrentTechnique.Passes[0].End();
             this.spriteBatch.End();
-            paddleEffect.End();
             #endregion
 
             #region Paddles - Left Player - Player 3
@@ -715,11 +691,9 @@ namespace BrariRa.Pong
             CreatePaddleRect(world.LeftPaddle.IsExpanded, minPaddleDim, ref origin, ref destination);
             destination.X -= (int)(playingArea.Width * .04f);
 
-            this.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, paddleEffect);
             paddleEffect.Parameters["playerNum"].SetValue((float)(2 + .5));
             paddleEffect.Parameters["pulse"].SetValue(this.secondAccumulator);
-            paddleEffect.Begin();
-            paddleEffect.CurrentTechnique.Passes[0].Begin();
             this.spriteBatch.Draw(temp.Texture,
                 destination, // rect
                 temp.SourceRectangle,
@@ -729,9 +703,7 @@ namespace BrariRa.Pong
                 SpriteEffects.None,
                 0f // depth
                 );
-            paddleEffect.CurrentTechnique.Passes[0].End();
             this.spriteBatch.End();
-            paddleEffect.End();
             #endregion
 
             #region Paddles - Right Player - Player 4
@@ -753,11 +725,9 @@ namespace BrariRa.Pong
             CreatePaddleRect(world.RightPaddle.IsExpanded, minPaddleDim, ref origin, ref destination);
             destination.X += (int)(playingArea.Width * .04f);
 
-            this.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, paddleEffect);
             paddleEffect.Parameters["playerNum"].SetValue((float)(3 + .5));
             paddleEffect.Parameters["pulse"].SetValue(this.secondAccumulator);
-            paddleEffect.Begin();
-            paddleEffect.CurrentTechnique.Passes[0].Begin();
             this.spriteBatch.Draw(temp.Texture,
                 destination, // rect
                 temp.SourceRectangle,
@@ -767,9 +737,7 @@ namespace BrariRa.Pong
                 SpriteEffects.None,
                 0f // depth
                 );
-            paddleEffect.CurrentTechnique.Passes[0].End();
             this.spriteBatch.End();
-            paddleEffect.End();
             #endregion
         }
 
@@ -821,27 +789,9 @@ namespace BrariRa.Pong
             powerUpSpriteMetas.Add(typeof(HealPowerUp), new SpriteMetaData(SpriteType.LoopingFilmStrip, "Filmstrip\\Health_" + 0, 11, 100, 100, 60));
 
             explosionMetas = new SpriteMetaData[3];
-            explosionMetas[0] = new SpriteMetaData(
-                type: SpriteType.FilmStripAnimation,
-                assetName: "Filmstrip\\Explosion_0",
-                filmStripWidth: 11,
-                frameWidth: 400,
-                frameHeight: 200,
-                frameRate: 60);
-            explosionMetas[1] = new SpriteMetaData(
-                type: SpriteType.FilmStripAnimation,
-                assetName: "Filmstrip\\Explosion_0",
-                filmStripWidth: 11,
-                frameWidth: 400,
-                frameHeight: 200,
-                frameRate: 60);
-            explosionMetas[2] = new SpriteMetaData(
-                type: SpriteType.FilmStripAnimation,
-                assetName: "Filmstrip\\Explosion_0",
-                filmStripWidth: 11,
-                frameWidth: 400,
-                frameHeight: 200,
-                frameRate: 60);
+            explosionMetas[0] = new SpriteMetaData(SpriteType.FilmStripAnimation, "Filmstrip\\Explosion_0", 11, 400, 200, 60);
+            explosionMetas[1] = new SpriteMetaData(SpriteType.FilmStripAnimation, "Filmstrip\\Explosion_0", 11, 400, 200, 60);
+            explosionMetas[2] = new SpriteMetaData(SpriteType.FilmStripAnimation, "Filmstrip\\Explosion_0", 11, 400, 200, 60);
             clippingPlaneTexture = content.Load<Texture2D>("black");
         }
 
@@ -1130,13 +1080,7 @@ namespace BrariRa.Pong
             #endregion
             args.Ball.BallPaddleCollision -= new BallPaddleCollisionHandler(Ball_BallPaddleCollision);
             OneTimeAnimation animation =
-                SpriteMetaData.BackgroundLoadSprite(new SpriteMetaData(
-                type: SpriteType.FilmStripAnimation,
-                assetName: "Filmstrip\\SmallExplosion_0",
-                filmStripWidth: 11,
-                frameWidth: 100,
-                frameHeight: 100,
-                frameRate: 24)) as OneTimeAnimation;
+                SpriteMetaData.BackgroundLoadSprite(new SpriteMetaData(SpriteType.FilmStripAnimation, "Filmstrip\\SmallExplosion_0", 11, 100, 100, 24)) as OneTimeAnimation;
             // Writes straight into the animation's rectangle and origin fields. The centre point
             // then becomes X and Y, and the origin is reset to the middle of the 100x100 frame.
             TranslateFromDomain(args.Ball, ref animation.DestinationRectangle, ref animation.Origin);

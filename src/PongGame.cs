@@ -20,7 +20,7 @@ namespace BrariRa.Pong
 		public PongGame()
 		{
 			this.graphics = new GraphicsDeviceManager(this);
-            // Multisampling is asked for here; the sample type and quality are set in
+            // Multisampling is asked for here; the sample count is set in
             // graphics_PreparingDeviceSettings.
             graphics.PreferMultiSampling = true;
             graphics.PreparingDeviceSettings += new EventHandler<PreparingDeviceSettingsEventArgs>(graphics_PreparingDeviceSettings);
@@ -35,20 +35,8 @@ namespace BrariRa.Pong
 
         private void graphics_PreparingDeviceSettings(object sender, PreparingDeviceSettingsEventArgs e)
         {
-            int SupportedQuality;
-
-            // Asks the adapter for the quality level it supports with four samples, then applies
-            // that level.
-            e.GraphicsDeviceInformation.Adapter.CheckDeviceMultiSampleType(
-                DeviceType.Hardware,
-                e.GraphicsDeviceInformation.Adapter.CurrentDisplayMode.Format,
-                true,
-                MultiSampleType.FourSamples,
-                out SupportedQuality
-            );
-
-            e.GraphicsDeviceInformation.PresentationParameters.MultiSampleQuality = SupportedQuality;
-            e.GraphicsDeviceInformation.PresentationParameters.MultiSampleType = MultiSampleType.FourSamples;
+            // Asks for four samples; the device lowers the count to what the adapter supports.
+            e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = 4;
         }
 
 	 	protected override void Initialize()
