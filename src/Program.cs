@@ -10,6 +10,7 @@ namespace BrariRa.Pong
         {
             using (PongGame game = new PongGame())
             {
+                VirtualGamePads.Attach(game);
                 game.Run();
             }
         }
