@@ -84,7 +84,8 @@ namespace BrariRa.Pong
                     return new LobbyState(ParentState, game);
 
                 // Skipping the parent means the Lobby returns to whatever sat under the paused
-                // game, so the paused game can't be resumed.
+                // game, so the paused game can't be resumed; it is disposed, as WinState does.
+                ParentState.Dispose();
                 return new LobbyState(ParentState.ParentState, game);
             }
 

@@ -204,6 +204,7 @@ namespace BrariRa.Pong
                     {
                         background = SpriteMetaData.BackgroundLoadSprite(new SpriteMetaData(SpriteType.Static, "team"));
                     }
+                    teambg = !teambg;
                     break;
             }
         }
@@ -1065,14 +1066,14 @@ namespace BrariRa.Pong
         {
             HumanPlayer hp = null;
             #region Statistics Calculations
-            // Credits the last two owners in the ball's history with the explosion. Both pops
-            // consume those history entries.
-            hp = PaddleToPlayer(args.Ball.ownerHistory.Pop()) as HumanPlayer;
+            // Credits the last two owners in the ball's history, as many as it has, with the
+            // explosion. Both pops consume those history entries.
+            hp = PaddleToPlayer(args.Ball.ownerHistory.Count > 0 ? args.Ball.ownerHistory.Pop() : null) as HumanPlayer;
             if (hp != null)
             {
                 StatisticsManager.Instance.playerStatistics[hp.playerIndex].numBallsExploded += 1;
             }
-            hp = PaddleToPlayer(args.Ball.ownerHistory.Pop()) as HumanPlayer;
+            hp = PaddleToPlayer(args.Ball.ownerHistory.Count > 0 ? args.Ball.ownerHistory.Pop() : null) as HumanPlayer;
             if (hp != null)
             {
                 StatisticsManager.Instance.playerStatistics[hp.playerIndex].numBallsExploded += 1;

@@ -108,9 +108,9 @@ namespace Pong.Tests
         public void Press(int pad, VirtualGamePads.Button button)
         {
             Do(() => Pads.SetButton(pad, button, true));
-            Frames(3);
+            Frames(2);
             Do(() => Pads.SetButton(pad, button, false));
-            Frames(3);
+            Frames(2);
         }
 
         public GameState State
@@ -129,20 +129,33 @@ namespace Pong.Tests
                 for (GameState old = State; old != null; old = old.ParentState)
                     old.Dispose();
                 started = state();
-                typeof(PongGame).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Game, started);
+                Set(Game, "currentState", started);
             });
             return started;
         }
 
-        public static T Field<T>(object owner, string name)
+        private static FieldInfo FieldInfo(object owner, string name)
         {
             for (Type type = owner.GetType(); type != null; type = type.BaseType)
             {
                 FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
                 if (field != null)
-                    return (T)field.GetValue(owner);
+                    return field;
             }
             throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        /// <summary>
+        /// Reads a field the game keeps to itself.
+        /// </summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)FieldInfo(owner, name).GetValue(owner);
+        }
+
+        public static void Set(object owner, string name, object value)
+        {
+            FieldInfo(owner, name).SetValue(owner, value);
         }
 
         public void Dispose()
