@@ -130,6 +130,29 @@ namespace Pong.Tests
         }
 
         [Fact]
+        public void QuitFromTheMainMenuExitsTheGame()
+        {
+            MainMenuState menu = driver.Start(() => new MainMenuState(null, driver.Game));
+            bool exiting = false;
+            EventHandler<ExitingEventArgs> keepRunning = (sender, args) =>
+            {
+                exiting = true;
+                args.Cancel = true;
+            };
+            driver.Do(() => driver.Game.Exiting += keepRunning);
+            try
+            {
+                driver.Do(() => GameDriver.Set(menu, "currentChoice", 3));
+                driver.Press(0, Button.A);
+                driver.Until(() => exiting);
+            }
+            finally
+            {
+                driver.Do(() => driver.Game.Exiting -= keepRunning);
+            }
+        }
+
+        [Fact]
         public void PurchaseWithNobodySignedInSaysNotAuthorizedFromTheMenuAndTheLoadingScreen()
         {
             MainMenuState menu = driver.Start(() => new MainMenuState(null, driver.Game));
