@@ -269,18 +269,32 @@ public class ContentGenerator : Task
 
     #region XACT
 
+    // The start that the settings and sound bank files share.
+    static void XactHeader(BinaryWriter w, string magic, ushort formatVersion)
+    {
+        w.Write(Encoding.ASCII.GetBytes(magic));
+        w.Write((ushort)0);  // tool version
+        w.Write(formatVersion);
+        w.Write((ushort)0);  // crc
+        w.Write(0L);         // last modified
+        w.Write((byte)1);    // platform
+    }
+
+    // The wave bank's name, in the 64 bytes both banks give it.
+    static void WaveBankNameField(BinaryWriter w)
+    {
+        byte[] name = new byte[64];
+        Encoding.ASCII.GetBytes(WaveBankName).CopyTo(name, 0);
+        w.Write(name);
+    }
+
     // Global settings: one category, no variables, no RPC curves, no DSP presets.
     static byte[] Settings()
     {
         const int header = 77, category = 10;
         return Bytes(w =>
         {
-            w.Write(Encoding.ASCII.GetBytes("XGSF"));
-            w.Write((ushort)0);  // tool version
-            w.Write((ushort)42); // format version
-            w.Write((ushort)0);  // crc
-            w.Write(0L);         // last modified
-            w.Write((byte)1);    // platform
+            XactHeader(w, "XGSF", 42);
             w.Write((ushort)1);  // categories
             w.Write((ushort)0);  // variables
             w.Write((ushort)0);
@@ -319,12 +333,7 @@ public class ContentGenerator : Task
         int cues = cueNames + names.Length, sounds = cues + 5 * Cues.Length;
         return Bytes(w =>
         {
-            w.Write(Encoding.ASCII.GetBytes("SDBK"));
-            w.Write((ushort)0);  // tool version
-            w.Write((ushort)43); // format version
-            w.Write((ushort)0);  // crc
-            w.Write(0L);         // last modified
-            w.Write((byte)1);    // platform
+            XactHeader(w, "SDBK", 43);
             w.Write((ushort)Cues.Length); // simple cues
             w.Write((ushort)0);  // complex cues
             w.Write((ushort)0);
@@ -344,9 +353,7 @@ public class ContentGenerator : Task
             w.Write(0);
             w.Write(sounds);
 
-            byte[] bankName = new byte[64];
-            Encoding.ASCII.GetBytes(WaveBankName).CopyTo(bankName, 0);
-            w.Write(bankName);
+            WaveBankNameField(w);
             w.Write(names);
             for (int i = 0; i < Cues.Length; i++)
             {
@@ -394,9 +401,7 @@ public class ContentGenerator : Task
 
             w.Write(0); // flags
             w.Write(Cues.Length);
-            byte[] bankName = new byte[64];
-            Encoding.ASCII.GetBytes(WaveBankName).CopyTo(bankName, 0);
-            w.Write(bankName);
+            WaveBankNameField(w);
             w.Write(entry);
             w.Write(0); // entry names
             w.Write(4); // alignment
