@@ -375,10 +375,13 @@ namespace Pong.Tests
             driver.Press(0, Button.Start);
             PauseState pause = Assert.IsType<PauseState>(driver.State);
             Assert.Same(match, pause.ParentState);
+            Microsoft.Xna.Framework.Audio.Cue music = GameDriver.Field<Microsoft.Xna.Framework.Audio.Cue>(SoundManager.Instance, "currentBgmCue");
+            Assert.True(music.IsPaused);
             driver.Press(1, Button.Start);
             Assert.Same(pause, driver.State);
             driver.Press(0, Button.Start);
             Assert.Same(match, driver.State);
+            Assert.False(music.IsPaused);
 
             driver.Press(0, Button.Start);
             driver.Press(0, Button.Back);
