@@ -39,6 +39,16 @@ namespace Pong.Tests
             return match;
         }
 
+        /// <summary>
+        /// A new main menu with the given item highlighted.
+        /// </summary>
+        private MainMenuState Menu(int choice)
+        {
+            MainMenuState menu = driver.Start(() => new MainMenuState(null, driver.Game));
+            driver.Do(() => GameDriver.Set(menu, "currentChoice", choice));
+            return menu;
+        }
+
         private static PongWorld World(PlayingState match)
         {
             return GameDriver.Field<PongWorld>(match, "world");
@@ -105,8 +115,7 @@ namespace Pong.Tests
         [Fact]
         public void InstructionsStepThroughFourPagesAndBGoesBack()
         {
-            MainMenuState menu = driver.Start(() => new MainMenuState(null, driver.Game));
-            driver.Do(() => GameDriver.Set(menu, "currentChoice", 1));
+            MainMenuState menu = Menu(1);
             driver.Press(0, Button.A);
             InstructionState instructions = Assert.IsType<InstructionState>(driver.State);
             for (int page = 1; page <= 4; page++)
@@ -121,8 +130,7 @@ namespace Pong.Tests
         [Fact]
         public void CreditsGoBackOnA()
         {
-            MainMenuState menu = driver.Start(() => new MainMenuState(null, driver.Game));
-            driver.Do(() => GameDriver.Set(menu, "currentChoice", 2));
+            MainMenuState menu = Menu(2);
             driver.Press(0, Button.A);
             Assert.IsType<CreditState>(driver.State);
             driver.Press(2, Button.A);
@@ -132,7 +140,7 @@ namespace Pong.Tests
         [Fact]
         public void QuitFromTheMainMenuExitsTheGame()
         {
-            MainMenuState menu = driver.Start(() => new MainMenuState(null, driver.Game));
+            Menu(3);
             bool exiting = false;
             EventHandler<ExitingEventArgs> keepRunning = (sender, args) =>
             {
@@ -142,7 +150,6 @@ namespace Pong.Tests
             driver.Do(() => driver.Game.Exiting += keepRunning);
             try
             {
-                driver.Do(() => GameDriver.Set(menu, "currentChoice", 3));
                 driver.Press(0, Button.A);
                 driver.Until(() => exiting);
             }
@@ -155,8 +162,7 @@ namespace Pong.Tests
         [Fact]
         public void PurchaseWithNobodySignedInSaysNotAuthorizedFromTheMenuAndTheLoadingScreen()
         {
-            MainMenuState menu = driver.Start(() => new MainMenuState(null, driver.Game));
-            driver.Do(() => GameDriver.Set(menu, "currentChoice", 4));
+            MainMenuState menu = Menu(4);
             Assert.Contains("Not Authorized", Output(() => driver.Press(0, Button.A)));
             Assert.Same(menu, driver.State);
 
