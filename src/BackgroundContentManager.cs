@@ -39,12 +39,18 @@ namespace BrariRa.Pong
         private int[] availableThreads;
 
         /// <summary>
+        /// Taken by each worker thread around its load, so two workers never use the
+        /// ContentManager, which is not thread safe, at the same time.
+        /// </summary>
+        private readonly object workerLock = new object();
+
+        /// <summary>
         /// Tells whether this class is currently loading items or is done with them
         /// </summary>
         private bool isLoading;
 
         /// <summary>
-        /// How many files are left to load
+        /// How many files have been queued to load
         /// </summary>
         private int numFilesTotal;
 
@@ -199,6 +205,7 @@ namespace BrariRa.Pong
             isLoading = true;
             LoadItem item = new LoadItem(name, ContentType.Texture2D);
             queue.Enqueue(item);
+            numFilesTotal++;
         }
 
         /// <summary>
@@ -231,14 +238,27 @@ namespace BrariRa.Pong
                 case ContentType.Texture2D:
                     {
                         // The loaded texture is not kept here. A later Content.Load with the same
-                        // name returns the asset this ContentManager has cached.
-                        Content.Load<Texture2D>(item.Name);
-                        numFilesLoaded++;
+                        // name returns the asset this ContentManager has cached. The count is
+                        // raised under the workers' lock, so workers finishing together all count.
+                        // Workers do not take LoadTexture's lock: on MonoGame a worker's texture is
+                        // made on the game's own thread, which would then wait on the worker.
+                        try
+                        {
+                            lock (workerLock)
+                            {
+                                Content.Load<Texture2D>(item.Name);
+                                numFilesLoaded++;
+                            }
+                        }
+                        catch (ContentLoadException)
+                        {
+                            // A missing asset is not counted; LoadTexture throws for it when it
+                            // is asked for.
+                        }
                         break;
                     }
             }
-            // The core is freed only after the load returns. If Content.Load throws, the slot
-            // stays busy and IsLoading never turns false.
+            // The core is freed once the load has returned or failed, so IsLoading can turn false.
             lock (usingCore)
             {
                 usingCore[thread] = false;

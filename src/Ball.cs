@@ -30,7 +30,7 @@ namespace BrariRa.Pong
         private const int reflectionMax = 5;
 
         /// <summary>
-        /// Indicates that this ball is moving very fast and needs to be slowed down.
+        /// Indicates that this ball was moving very fast, or bouncing too often, in its last update.
         /// </summary>
         private bool hitMaxVelocity;
         /// <summary>
@@ -262,8 +262,9 @@ namespace BrariRa.Pong
         public override void Update(GameTime gameTime)
         {
             accumulatorPeriodElapsed += gameTime.ElapsedGameTime;
-            // Only the count from the window that just ended is checked. hitMaxVelocity is set
-            // here but never cleared in this class.
+            // The flag tells of this update alone, so it is cleared before the checks below.
+            this.hitMaxVelocity = false;
+            // Only the count from the window that just ended is checked.
             if (accumulatorPeriodElapsed > accumulatorPeriod)
             {
                 accumulatorPeriodElapsed = TimeSpan.Zero;

@@ -17,7 +17,7 @@ namespace BrariRa.Pong
     public class MenuInputAll
     {
         // Declarations up here
-        private static Dictionary<Keys, bool> wasUp = new Dictionary<Keys, bool>();
+        private Dictionary<Keys, bool> wasUp = new Dictionary<Keys, bool>();
         /// <summary>
         /// A stick must be pushed past 70% of its travel to count as a move, which ignores slight
         /// drift near the centre.
@@ -32,11 +32,11 @@ namespace BrariRa.Pong
 
         public MenuInputAll() 
         {
-            // wasUp is static, so every new instance resets these three keys for all instances. A
-            // key held down while a menu opens then reads as a fresh click.
-            wasUp[Keys.Space] = true;
-            wasUp[Keys.Enter] = true;
-            wasUp[Keys.Escape] = true;
+            // Each instance keeps its own key states, taken as the keyboard stands now, so a key
+            // held down while a menu opens does not read as a fresh click.
+            wasUp[Keys.Space] = Keyboard.GetState().IsKeyUp(Keys.Space);
+            wasUp[Keys.Enter] = Keyboard.GetState().IsKeyUp(Keys.Enter);
+            wasUp[Keys.Escape] = Keyboard.GetState().IsKeyUp(Keys.Escape);
         }
 
         public bool MoveUp;
@@ -118,15 +118,16 @@ namespace BrariRa.Pong
                     (Gamepad.PlayerFour.ThumbSticks.Left.X > MOVE_THREASHOLD) ||
                     (Gamepad.PlayerFour.ThumbSticks.Right.X > MOVE_THREASHOLD) || Keyboard.GetState().IsKeyDown(Keys.Right))));
 
-            // A, Enter, or space
-            Select = (Gamepad.PlayerOne.ButtonClick(Buttons.A) ||
-                (KeyClick(Keys.Space) || KeyClick(Keys.Enter)));
+            // A, Enter, or space. The keys are joined with | so every KeyClick runs and keeps its
+            // key state current.
+            Select = (Gamepad.PlayerOne.ButtonClick(Buttons.A) |
+                (KeyClick(Keys.Space) | KeyClick(Keys.Enter)));
             Select = Select || Gamepad.PlayerTwo.ButtonClick(Buttons.A);
             Select = Select || Gamepad.PlayerThree.ButtonClick(Buttons.A);
             Select = Select || Gamepad.PlayerFour.ButtonClick(Buttons.A);
 
             // B or Escape
-            Cancel = (Gamepad.PlayerOne.ButtonClick(Buttons.B) ||
+            Cancel = (Gamepad.PlayerOne.ButtonClick(Buttons.B) |
                 (KeyClick(Keys.Escape)));
             Cancel = Cancel || Gamepad.PlayerTwo.ButtonClick(Buttons.B);
             Cancel = Cancel || Gamepad.PlayerThree.ButtonClick(Buttons.B);
@@ -150,16 +151,16 @@ namespace BrariRa.Pong
         private bool KeyClick(Keys key)
         {
             bool result;
+            // The keyboard is read once, so the click and the stored state agree.
+            bool isUp = Keyboard.GetState().IsKeyUp(key);
             // wasUp has entries only for Space, Enter and Escape; any other key throws
             // KeyNotFoundException.
             if (wasUp[key])
-                result = Keyboard.GetState().IsKeyDown(key)== true;
+                result = isUp == false;
             else
                 result = false;
 
-            // This reads the keyboard a second time. A change between the two reads can drop a
-            // press or let it count twice.
-            wasUp[key] = Keyboard.GetState().IsKeyUp(key);
+            wasUp[key] = isUp;
             return result;
         }
     }

@@ -142,6 +142,8 @@ namespace BrariRa.Pong
                 {
                     Ball tmp = Balls[i];
                     Balls.Remove(tmp);
+                    // The next ball has moved into slot i, so it is checked next.
+                    i--;
 
                     if (BallOutOfBounds != null) BallOutOfBounds(this, new BallEventArgs(tmp));
                     continue;
@@ -151,6 +153,7 @@ namespace BrariRa.Pong
                 {
                     Ball tmp = Balls[i];
                     Balls.Remove(tmp);
+                    i--;
 
                     if (BallDiedOnField != null) BallDiedOnField(this, new BallEventArgs(tmp));
                 }

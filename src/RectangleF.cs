@@ -24,21 +24,12 @@ namespace BrariRa.Pong
 
         public bool Intersects(RectangleF other)
         {
-            // Only the corners of this rectangle are tested against the inside of the other, with
-            // strict bounds. A rectangle that fully contains the other, or shares an edge with it,
-            // reports no intersection, and the test is not symmetric.
-            if (this.Left < other.Right && this.Left > other.Left)
+            // The two intersect when their spans overlap on both axes, with strict bounds, so
+            // rectangles that only share an edge do not. Equal edges and one rectangle inside the
+            // other count, and the test is symmetric.
+            if (this.Left < other.Right && other.Left < this.Right)
             {
-                if (this.Top < other.Bottom && this.Top > other.Top)
-                    return true;
-                if (this.Bottom < other.Bottom && this.Bottom > other.Top)
-                    return true;
-            }
-            else if (this.Right < other.Right && this.Right > other.Left)
-            {
-                if (this.Top < other.Bottom && this.Top > other.Top)
-                    return true;
-                if (this.Bottom < other.Bottom && this.Bottom > other.Top)
+                if (this.Top < other.Bottom && other.Top < this.Bottom)
                     return true;
             }
             return false;

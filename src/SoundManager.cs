@@ -172,6 +172,8 @@ namespace BrariRa.Pong
                 if (!activeCues[cueIndex].IsPaused && !activeCues[cueIndex].IsPlaying)
                 {
                     activeCues.Remove(activeCues[cueIndex]);
+                    // The next cue has moved into this index, so it is checked next.
+                    cueIndex--;
                 }
             }
 

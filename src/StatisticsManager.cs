@@ -276,7 +276,9 @@ namespace BrariRa.Pong
         public void ClearStats()
         {
             // Replaces the singleton rather than resetting it, so references to the old Instance
-            // keep stale stats and the old content manager is left unloaded.
+            // keep stale stats. The old badge textures are unloaded first; the new manager loads
+            // its own.
+            content.Unload();
             Initialize(game);
         }
 

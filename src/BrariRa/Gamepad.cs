@@ -27,12 +27,12 @@ namespace BrariRa
         #region Static Methods
 
         /// <summary>
-        /// Returns a new instance that the static Update never refreshes, so it has no previous
-        /// state and ButtonClick cannot track presses across frames.
+        /// Returns the shared instance for player index i (0 to 3), the one the static Update
+        /// refreshes each frame.
         /// </summary>
         public static Gamepad GetPlayer(int i)
         {
-            return new Gamepad(i);
+            return new Gamepad[] { PlayerOne, PlayerTwo, PlayerThree, PlayerFour }[i];
         }
 
         /// <summary>

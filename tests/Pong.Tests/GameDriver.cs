@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using BrariRa.Pong;
 using Microsoft.Xna.Framework;
@@ -110,6 +111,22 @@ namespace Pong.Tests
             Do(() => Pads.SetButton(pad, button, true));
             Frames(2);
             Do(() => Pads.SetButton(pad, button, false));
+            Frames(2);
+        }
+
+        [DllImport("libSDL2-2.0.so.0")] private static extern int SDL_PushEvent(byte[] sdlEvent);
+
+        /// <summary>
+        /// Hands SDL a key going down or up, as the game window's keyboard would; the key is an
+        /// SDL key code (13 is Enter).
+        /// </summary>
+        public void Key(int sdlKey, bool down)
+        {
+            byte[] sdlEvent = new byte[56];
+            BitConverter.GetBytes(down ? 0x300 : 0x301).CopyTo(sdlEvent, 0);
+            sdlEvent[12] = (byte)(down ? 1 : 0);
+            BitConverter.GetBytes(sdlKey).CopyTo(sdlEvent, 20);
+            Do(() => SDL_PushEvent(sdlEvent));
             Frames(2);
         }
 

@@ -143,6 +143,37 @@ namespace Pong.Tests
         }
 
         [Fact]
+        public void ABallMeetsAShipItOverlapsWithTheirEdgesLinedUp()
+        {
+            driver.Start(() => new MainMenuState(null, driver.Game));
+            driver.Do(() =>
+            {
+                // Coming down the left edge onto the left ship, their left edges at the same x.
+                PongWorld world = new PongWorld();
+                Ball ball = new Ball(new Vector2(0.05f, 0.38f), new Vector2(0, 0.5f), 0.1f);
+                world.Balls.Add(ball);
+                world.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(10)));
+                Assert.True(ball.Velocity.Y < 0);
+                Assert.Same(world.LeftPaddle, ball.Owner);
+            });
+            Assert.True(new RectangleF(0, 0, 1, 1).Intersects(new RectangleF(0.25f, 0.25f, 0.5f, 0.5f)));
+            Assert.False(new RectangleF(0, 0, 1, 1).Intersects(new RectangleF(1, 0, 1, 1)));
+        }
+
+        [Fact]
+        public void ABallIsOverTopSpeedOnlyInTheUpdateThatFindsIt()
+        {
+            Ball ball = new Ball(new Vector2(0.5f), new Vector2(3, 0), 0.1f);
+            GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(10));
+            ball.Update(frame);
+            Assert.True(ball.HitMaxVelocity);
+            Assert.Equal(2.5f, ball.Velocity.Length(), 4);
+            ball.Velocity = new Vector2(0.5f, 0);
+            ball.Update(frame);
+            Assert.False(ball.HitMaxVelocity);
+        }
+
+        [Fact]
         public void DoubleDamageEndsOnlyWhenItsOwnBallLeavesTheField()
         {
             driver.Start(() => new MainMenuState(null, driver.Game));
