@@ -70,12 +70,10 @@ namespace BrariRa.Pong
             spriteBatch.End();
         }
 
-        /// <summary>
-        /// Only this.content is unloaded; spriteBatch is left as it is.
-        /// </summary>
         public override void Dispose()
         {
             this.content.Unload();
+            this.spriteBatch.Dispose();
         }
     }
 }

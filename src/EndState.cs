@@ -173,6 +173,7 @@ namespace BrariRa.Pong
         public override void Dispose()
         {
             content.Unload();
+            spriteBatch.Dispose();
         }
     }
 }

@@ -87,6 +87,7 @@ namespace BrariRa.Pong
         public override void Dispose()
         {
             content.Unload();
+            spriteBatch.Dispose();
         }
     }
 }

@@ -217,8 +217,8 @@ namespace BrariRa.Pong
             // url
             x = (displayRect.Width / 2) - (copyrightFont.MeasureString(UrlText) * fontScale / 2).X;
 
-            // The second line starts one unscaled text height below the first.
-            spriteBatch.DrawString(copyrightFont, UrlText, new Vector2(x, 4.0f * displayRect.Height / 5 + strLen.Y), Color.Black, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 1F);
+            // The second line starts one scaled text height below the first.
+            spriteBatch.DrawString(copyrightFont, UrlText, new Vector2(x, 4.0f * displayRect.Height / 5 + strLen.Y * fontScale), Color.Black, 0f, Vector2.Zero, fontScale, SpriteEffects.None, 1F);
             spriteBatch.End();
         }
 
@@ -232,7 +232,9 @@ namespace BrariRa.Pong
 
         public override void Dispose()
         {
+            // The vertex declaration is the shared one of VertexPositionNormalTexture and stays.
             content.Unload();
+            spriteBatch.Dispose();
         }
 
         #endregion
@@ -244,6 +246,8 @@ namespace BrariRa.Pong
             game.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
             logo = content.Load<Texture2D>("logo");
+            // The placeholder effect made in the constructor is let go before it is replaced.
+            effect.Dispose();
             effect = content.Load<Effect>("introEffect");
         }
 

@@ -223,6 +223,7 @@ namespace BrariRa.Pong
         public override void Dispose()
         {
             content.Unload();
+            spriteBatch.Dispose();
         }
     }// class
 }// ns

@@ -68,17 +68,16 @@ namespace BrariRa.Pong
             // order in Render decides what stays visible.
             playerThreeQuad = new Rectangle(playerTwoQuad.X, playerTwoQuad.Y, game.GraphicsDevice.Viewport.Width / 2, game.GraphicsDevice.Viewport.Height);
             playerFourQuad = new Rectangle(playerThreeQuad.X + playerThreeQuad.Width, playerThreeQuad.Y, playerThreeQuad.Width, playerThreeQuad.Height);
-            // The ready sprites load the "waiting" textures and the waiting sprites load the
-            // "ready" textures. Render uses each name the other way round, so the swap must stay
-            // paired.
-            readySprite1 = new StaticSprite(content.Load<Texture2D>("Bottom_Player_waiting"));
-            readySprite2 = new StaticSprite(content.Load<Texture2D>("Top_Player_waiting"));
-            readySprite3 = new StaticSprite(content.Load<Texture2D>("Left_Player_waiting"));
-            readySprite4 = new StaticSprite(content.Load<Texture2D>("Right_Player_waiting"));
-            waitingSprite1 = new StaticSprite(content.Load<Texture2D>("Bottom_Player_ready"));
-            waitingSprite2 = new StaticSprite(content.Load<Texture2D>("Top_Player_ready"));
-            waitingSprite3 = new StaticSprite(content.Load<Texture2D>("Left_Player_ready"));
-            waitingSprite4 = new StaticSprite(content.Load<Texture2D>("Right_Player_ready"));
+            // Render draws a seat's ready sprite once a player has joined it, and its waiting
+            // sprite while it is empty.
+            readySprite1 = new StaticSprite(content.Load<Texture2D>("Bottom_Player_ready"));
+            readySprite2 = new StaticSprite(content.Load<Texture2D>("Top_Player_ready"));
+            readySprite3 = new StaticSprite(content.Load<Texture2D>("Left_Player_ready"));
+            readySprite4 = new StaticSprite(content.Load<Texture2D>("Right_Player_ready"));
+            waitingSprite1 = new StaticSprite(content.Load<Texture2D>("Bottom_Player_waiting"));
+            waitingSprite2 = new StaticSprite(content.Load<Texture2D>("Top_Player_waiting"));
+            waitingSprite3 = new StaticSprite(content.Load<Texture2D>("Left_Player_waiting"));
+            waitingSprite4 = new StaticSprite(content.Load<Texture2D>("Right_Player_waiting"));
             font = content.Load<SpriteFont>("Go3Large");
             // Scales the font so a text line is 6% of screen height. With a 720-pixel viewport and
             // a 48-pixel glyph height the scale is 0.06 * 720 / 48 = 0.9.
@@ -333,6 +332,7 @@ namespace BrariRa.Pong
         {
             // Unloads only what this state's own ContentManager loaded.
             content.Unload();
+            spriteBatch.Dispose();
         }
     }
 }

@@ -273,6 +273,7 @@ namespace BrariRa.Pong
 
         public override void Dispose() {
             content.Unload();
+            spriteBatch.Dispose();
         }
     }
 }

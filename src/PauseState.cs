@@ -62,6 +62,7 @@ namespace BrariRa.Pong
             if (lockOwner == null)
             {
                 SoundManager.Instance.ResumeBgm();
+                Dispose();
                 return ParentState;
             }            
 
@@ -73,6 +74,8 @@ namespace BrariRa.Pong
                 // Music and effects were paused when entering this state, so both have to be
                 // resumed on the way out.
                 SoundManager.Instance.ResumeFX();
+                // A new PauseState comes with the next pause, so this one lets its own go.
+                Dispose();
                 
                 return ParentState;
             }
@@ -80,6 +83,7 @@ namespace BrariRa.Pong
             {
                 //When you go back to menu, worry about not letting it return to the game.
                 //When it comes back, it will be with a LobbyState rather than a Pause state
+                Dispose();
                 if (ParentState == null)
                     return new LobbyState(ParentState, game);
 
@@ -104,6 +108,9 @@ namespace BrariRa.Pong
 
         public override void Dispose()
         {
+            // The overlay comes from the background loader's shared cache and stays.
+            spriteBatch.Dispose();
+            content.Unload();
         }
     }
 }

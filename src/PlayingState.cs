@@ -748,7 +748,10 @@ namespace BrariRa.Pong
             world.BallOutOfBounds -= new BallEventHandler(this.BallOutOfBoundsHandler);
             world.BallOutOfBounds -= new BallEventHandler(this.BallDiedHandler);
             world.BallDiedOnField -= new BallEventHandler(this.BallDiedHandler);
+            world.BallDiedOnField -= new BallEventHandler(this.BallExplodedHandler);
             world.BallCreated -= new BallEventHandler(this.BallCreatedHandler);
+            world.PowerUpCaptured -= new PowerUpEventHandler(this.PowerUpCapturedHandler);
+            world.PowerUpCreated -= new PowerUpEventHandler(this.PowerUpCreatedHandler);
             Cheats.CheatEnabled -= new CheatEventHandler(this.CheatEnabledHandler);
         }
 
@@ -968,8 +971,8 @@ namespace BrariRa.Pong
             #region Statistics Calculations
             hp = null;
             // Pops the ball's owner history until it finds a human other than the player who was
-            // hit. If the history runs out, the hit is credited to nobody, or to whatever was
-            // popped last. Each pop removes entries from the ball's history for good.
+            // hit. If the history runs out first, the hit is credited to nobody. Each pop removes
+            // entries from the ball's history for good.
             while (hp == null || hp == player)
             {
                 if (ball.ownerHistory.Count <= 0)
@@ -977,7 +980,7 @@ namespace BrariRa.Pong
                 hp = PaddleToPlayer(ball.ownerHistory.Pop()) as HumanPlayer;
             }
 
-            if (hp != null && oldDamage < DamageMax)
+            if (hp != null && hp != player && oldDamage < DamageMax)
             {
                 StatisticsManager.Instance.playerStatistics[hp.playerIndex].numPlayersHit++;
                 if (oldDamage < DamageMax && player.Damage >= DamageMax)
@@ -1060,6 +1063,8 @@ namespace BrariRa.Pong
         {
             args.Ball.BallPaddleCollision -= new BallPaddleCollisionHandler(Ball_BallPaddleCollision);
             this.spriteDictionary.Remove(args.Ball);
+            // Runs after the out-of-bounds damage is dealt, which reads the ball's entry.
+            this.damageDictionary.Remove(args.Ball);
         }
 
         private void BallExplodedHandler(object sender, BallEventArgs args)

@@ -71,6 +71,7 @@ namespace BrariRa.Pong
 				// The playing state is disposed here; the end state is parented to the state above
 				// it, so the playing state drops out of the render stack.
 				ParentState.Dispose();
+				Dispose();
 				return new EndState(ParentState.ParentState, game, winner, players);
 			}
 			
@@ -157,6 +158,9 @@ namespace BrariRa.Pong
 		
 		public override void Dispose()
 		{
+			// The explosion comes from the background loader's shared cache and stays.
+			content.Unload();
+			spriteBatch.Dispose();
 		}
 	}
 }

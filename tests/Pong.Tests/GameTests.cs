@@ -110,6 +110,16 @@ namespace Pong.Tests
             Assert.Same(menu, Assert.IsType<LobbyState>(driver.State).ParentState);
             driver.Press(0, Button.B);
             Assert.Same(menu, driver.State);
+
+            // Enter held as a new menu opens is no click; Enter pressed after it is.
+            driver.Key(13, true);
+            MainMenuState opened = driver.Start(() => new MainMenuState(null, driver.Game));
+            driver.Frames(3);
+            Assert.Same(opened, driver.State);
+            driver.Key(13, false);
+            driver.Key(13, true);
+            driver.Key(13, false);
+            Assert.IsType<LobbyState>(driver.State);
         }
 
         [Fact]
@@ -188,6 +198,8 @@ namespace Pong.Tests
             PongWorld world = GameDriver.Field<PongWorld>(loading, "world");
             Player[] players = Players(loading);
             HumanPlayer human = Assert.IsType<HumanPlayer>(players[0]);
+            Assert.Same(human.gamepad, BrariRa.Gamepad.GetPlayer(0));
+            Assert.True(BrariRa.Gamepad.GetPlayer(0).IsConnected);
             Assert.Equal("Player 1", human.Name);
             Assert.Same(world.BottomPaddle, human.paddle);
             Assert.Equal(PlayerIndex.One, human.playerIndex);
@@ -203,6 +215,9 @@ namespace Pong.Tests
             LobbyState lobby = Assert.IsType<LobbyState>(driver.State);
             driver.Press(1, Button.A);
             Assert.Equal("Player 2", Assert.IsType<HumanPlayer>(Players(lobby)[1]).Name);
+            // A seat that is taken shows its ready picture, an empty one its waiting picture.
+            Assert.Equal("Top_Player_ready", GameDriver.Field<Sprite>(lobby, "readySprite2").Texture.Name);
+            Assert.Equal("Bottom_Player_waiting", GameDriver.Field<Sprite>(lobby, "waitingSprite1").Texture.Name);
             driver.Press(1, Button.B);
             Assert.Null(Players(lobby)[1]);
             Assert.Same(lobby, driver.State);
@@ -239,6 +254,17 @@ namespace Pong.Tests
         }
 
         [Fact]
+        public void AFailedBackgroundLoadStillLetsTheFullVersionLoadingScreenThrough()
+        {
+            BackgroundContentManager loader = BackgroundContentManager.Instance;
+            int loaded = loader.NumFilesLoaded;
+            driver.Do(() => loader.EnqueueTextureLoading("no such texture"));
+            Match();
+            Assert.False(loader.IsLoading);
+            Assert.Equal(loaded, loader.NumFilesLoaded);
+        }
+
+        [Fact]
         public void AMatchServesMovesPullsAndDamagesAPlanetWhenABallGetsPast()
         {
             PlayingState match = Match();
@@ -254,9 +280,26 @@ namespace Pong.Tests
             driver.Do(() => driver.Pads.SetAxis(0, Axis.RightTrigger, short.MinValue));
             driver.Until(() => world.BottomPaddle.gravity == 0);
 
-            SendBallPastBottomShip(world);
+            // Sent past its own ship by the bottom player alone: a suicide, no hit on another player.
+            StatisticsManager.PerPlayerStatistic stats = StatisticsManager.Instance.playerStatistics[PlayerIndex.One];
+            int hits = 0, suicides = 0;
+            driver.Until(() =>
+            {
+                if (driver.State != match || world.Balls.Count != 1)
+                    return false;
+                bottom.Damage = 0;
+                hits = stats.numPlayersHit;
+                suicides = stats.numSuicide;
+                world.Balls[0].ownerHistory.Clear();
+                world.Balls[0].ChangeOwner(world.BottomPaddle);
+                world.Balls[0].Position = new Vector2(0.25f, 0.93f);
+                world.Balls[0].Velocity = new Vector2(0, 1);
+                return true;
+            });
             driver.Until(() => bottom.Damage == 1);
             Assert.NotEmpty(GameDriver.Field<List<OneTimeAnimation>>(match, "animations"));
+            Assert.Equal(suicides + 1, stats.numSuicide);
+            Assert.Equal(hits, stats.numPlayersHit);
 
             driver.Until(() => driver.State == match && world.Balls.Count == 1);
             Ball tooFast = null;
@@ -388,6 +431,7 @@ namespace Pong.Tests
             driver.Press(0, Button.Start);
             Assert.Same(match, driver.State);
             Assert.False(music.IsPaused);
+            Assert.True(GameDriver.Field<Microsoft.Xna.Framework.Graphics.SpriteBatch>(pause, "spriteBatch").IsDisposed);
 
             driver.Press(0, Button.Start);
             driver.Press(0, Button.Back);
