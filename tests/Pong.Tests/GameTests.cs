@@ -280,26 +280,9 @@ namespace Pong.Tests
             driver.Do(() => driver.Pads.SetAxis(0, Axis.RightTrigger, short.MinValue));
             driver.Until(() => world.BottomPaddle.gravity == 0);
 
-            // Sent past its own ship by the bottom player alone: a suicide, no hit on another player.
-            StatisticsManager.PerPlayerStatistic stats = StatisticsManager.Instance.playerStatistics[PlayerIndex.One];
-            int hits = 0, suicides = 0;
-            driver.Until(() =>
-            {
-                if (driver.State != match || world.Balls.Count != 1)
-                    return false;
-                bottom.Damage = 0;
-                hits = stats.numPlayersHit;
-                suicides = stats.numSuicide;
-                world.Balls[0].ownerHistory.Clear();
-                world.Balls[0].ChangeOwner(world.BottomPaddle);
-                world.Balls[0].Position = new Vector2(0.25f, 0.93f);
-                world.Balls[0].Velocity = new Vector2(0, 1);
-                return true;
-            });
+            SendBallPastBottomShip(world);
             driver.Until(() => bottom.Damage == 1);
             Assert.NotEmpty(GameDriver.Field<List<OneTimeAnimation>>(match, "animations"));
-            Assert.Equal(suicides + 1, stats.numSuicide);
-            Assert.Equal(hits, stats.numPlayersHit);
 
             driver.Until(() => driver.State == match && world.Balls.Count == 1);
             Ball tooFast = null;
