@@ -12,7 +12,7 @@ namespace BrariRa.Pong
     public class VirtualGamePads : GameComponent
     {
         // The same library MonoGame loaded: the package's copy on x86, Debian's on Arm.
-        private const string Sdl = "libSDL2-2.0.so.0";
+        internal const string Sdl = "libSDL2-2.0.so.0";
 
         [DllImport(Sdl)] private static extern int SDL_JoystickAttachVirtual(int type, int axes, int buttons, int hats);
         [DllImport(Sdl)] private static extern int SDL_JoystickDetachVirtual(int deviceIndex);

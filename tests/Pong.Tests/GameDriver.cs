@@ -114,7 +114,7 @@ namespace Pong.Tests
             Frames(2);
         }
 
-        [DllImport("libSDL2-2.0.so.0")] private static extern int SDL_PushEvent(byte[] sdlEvent);
+        [DllImport(VirtualGamePads.Sdl)] private static extern int SDL_PushEvent(byte[] sdlEvent);
 
         /// <summary>
         /// Hands SDL a key going down or up, as the game window's keyboard would; the key is an
