@@ -42,7 +42,7 @@ namespace BrariRa.Pong
             this.spriteBatch = new SpriteBatch(game.GraphicsDevice);
             this.font = content.Load<SpriteFont>("Go3Large");
             this.players = players;
-            scale = 0.04f * game.GraphicsDevice.Viewport.Height / font.MeasureString("I").Y;
+            scale = Globals.SmallFontSize * game.GraphicsDevice.Viewport.Height / font.MeasureString("I").Y;
 
             this.paddleSprite = new StaticSprite(content.Load<Texture2D>("Finished Ship Base40000"));
             this.paddleEffect = content.Load<Effect>("PaddleBias");
@@ -94,7 +94,7 @@ namespace BrariRa.Pong
             }
             // Measured from the chosen message, so it scales to 6% of screen height whichever
             // message is used.
-            regFontScale = 0.06f * game.GraphicsDevice.Viewport.Height / font.MeasureString(message).Y;
+            regFontScale = Globals.RegularFontSize * game.GraphicsDevice.Viewport.Height / font.MeasureString(message).Y;
 
             winnerNamePosition = new Vector2((game.GraphicsDevice.Viewport.Width - font.MeasureString(winnerName).X * regFontScale) / 2, game.GraphicsDevice.Viewport.Height * .7f);
 

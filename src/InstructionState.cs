@@ -48,7 +48,7 @@ namespace BrariRa.Pong
             spriteFont = game.Content.Load<SpriteFont>("TemporaryFont");
             currentHint = 0;
             currentHintSprite = hints[0];
-            fontScale = 0.06f * game.GraphicsDevice.Viewport.Height / spriteFont.MeasureString("I").Y;
+            fontScale = Globals.RegularFontSize * game.GraphicsDevice.Viewport.Height / spriteFont.MeasureString("I").Y;
         }
 
         public override GameState Update(GameTime gameTime)

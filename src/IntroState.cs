@@ -107,7 +107,7 @@ namespace BrariRa.Pong
             copyrightFont = game.Content.Load<SpriteFont>("TemporaryFont");
 
             // calculate the font scale
-            fontScale = (0.06f * game.GraphicsDevice.Viewport.Height) / copyrightFont.MeasureString("I").Y;
+            fontScale = (Globals.RegularFontSize * game.GraphicsDevice.Viewport.Height) / copyrightFont.MeasureString("I").Y;
 
             // make rectangle
             displayRect = new Rectangle(game.GraphicsDevice.Viewport.X,

@@ -81,8 +81,8 @@ namespace BrariRa.Pong
             font = content.Load<SpriteFont>("Go3Large");
             // Scales the font so a text line is 6% of screen height. With a 720-pixel viewport and
             // a 48-pixel glyph height the scale is 0.06 * 720 / 48 = 0.9.
-            regFontScale = 0.06f * game.GraphicsDevice.Viewport.Height / font.MeasureString(PressStartMessage).Y;
-            smallFontScale = 0.04f * game.GraphicsDevice.Viewport.Height / font.MeasureString(PressStartMessage).Y;
+            regFontScale = Globals.RegularFontSize * game.GraphicsDevice.Viewport.Height / font.MeasureString(PressStartMessage).Y;
+            smallFontScale = Globals.SmallFontSize * game.GraphicsDevice.Viewport.Height / font.MeasureString(PressStartMessage).Y;
             // Centers the text on the screen by scaled size. The int casts truncate fractional
             // widths before halving.
             PressStartPosition = new Vector2(game.GraphicsDevice.Viewport.X + (game.GraphicsDevice.Viewport.Width - (int)(font.MeasureString(PressStartMessage).X * regFontScale)) / 2, game.GraphicsDevice.Viewport.Y + (game.GraphicsDevice.Viewport.Height - (int)(font.MeasureString(PressStartMessage).Y * regFontScale)) / 2);

@@ -97,9 +97,9 @@ namespace BrariRa.Pong
             spriteFontL = content.Load<SpriteFont>("Go3Large");
             
             //We need the font sizes to vary based on the screen size
-            regFontScale = (.06f * game.GraphicsDevice.Viewport.Height) / spriteFont.MeasureString("I").Y;
+            regFontScale = (Globals.RegularFontSize * game.GraphicsDevice.Viewport.Height) / spriteFont.MeasureString("I").Y;
             
-            largeFontScale = (.11f * game.GraphicsDevice.Viewport.Height) / spriteFontL.MeasureString("I").Y;
+            largeFontScale = (Globals.LargeFontSize * game.GraphicsDevice.Viewport.Height) / spriteFontL.MeasureString("I").Y;
             backgroundSprite = new StaticSprite(content.Load<Texture2D>("TitleScreen"));
             BuildMenu();
 
