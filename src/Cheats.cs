@@ -61,7 +61,7 @@ namespace BrariRa.Pong
                 Buttons.DPadUp, Buttons.DPadDown
             };
 
-            fireCheat = new Buttons[16];
+            fireCheat = new Buttons[MaxCheatCodeSize];
             // Steps by 2 to fill 8 Right/Left pairs, 16 entries in all.
             for (int i = 0; i < fireCheat.Length; i += 2)
             {
@@ -69,7 +69,7 @@ namespace BrariRa.Pong
                 fireCheat[i + 1] = Buttons.DPadLeft;
             }
 
-            extendCheat = new Buttons[16];
+            extendCheat = new Buttons[MaxCheatCodeSize];
             // Steps by 4 to fill 4 Up/Left/Down/Right groups, 16 entries in all.
             for (int i = 0; i < extendCheat.Length; i += 4)
             {
@@ -79,7 +79,7 @@ namespace BrariRa.Pong
                 extendCheat[i + 3] = Buttons.DPadRight;
             }
 
-            ballStormCheat = new Buttons[16];
+            ballStormCheat = new Buttons[MaxCheatCodeSize];
             // Stops at 12 so that three Up/Right/Down/Left groups fill entries 0 to 11, leaving 12
             // to 15 for the A presses.
             for (int i = 0; i < 12; i += 4)
@@ -94,7 +94,7 @@ namespace BrariRa.Pong
             ballStormCheat[14] = Buttons.A;
             ballStormCheat[15] = Buttons.A;
 
-            ballCheat = new Buttons[16] { 
+            ballCheat = new Buttons[MaxCheatCodeSize] { 
                 Buttons.A, Buttons.B, Buttons.X, Buttons.Y, 
                 Buttons.A, Buttons.B, Buttons.X, Buttons.Y,
                 Buttons.A, Buttons.A, Buttons.B ,Buttons.B,

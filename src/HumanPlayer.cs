@@ -17,7 +17,7 @@ namespace BrariRa.Pong
         public PlayerIndex playerIndex;
         private static float movementThreshold = 0.05f;
 
-        private List<Buttons> CheatCodeBuffer = new List<Buttons>(16);
+        private List<Buttons> CheatCodeBuffer = new List<Buttons>(Cheats.MaxCheatCodeSize);
 
         private static string GetName(PlayerIndex index)
         {
@@ -91,7 +91,7 @@ namespace BrariRa.Pong
             // Keeps at most the last 16 presses. Only one is dropped per frame, which is enough
             // because at most eight can be added per frame and the list can only grow past 16 one
             // frame at a time.
-            if (CheatCodeBuffer.Count > 16)
+            if (CheatCodeBuffer.Count > Cheats.MaxCheatCodeSize)
                 CheatCodeBuffer.RemoveAt(0);
 
             // Empties the buffer on a match so the same sequence doesn't fire again.
