@@ -63,7 +63,7 @@ namespace BrariRa.Pong
             timeWithoutBall += gameTime.ElapsedGameTime;
             // Gravity switches on after more than 2 seconds away from a ball, and only while
             // Damage is under 3, the same cutoff human players use.
-            if (this.Damage < 3 && timeWithoutBall.TotalSeconds > 2)
+            if (this.Damage < PlayingState.DamageMax && timeWithoutBall.TotalSeconds > 2)
                 paddle.gravity = 1;
             else
                 paddle.gravity = 0;

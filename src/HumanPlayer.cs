@@ -52,7 +52,7 @@ namespace BrariRa.Pong
         {
             paddle.SetVelocity(Vector2.Dot(GetLeftStickDominant(), paddle.PositiveDirection));
             // At Damage 3 or more gravity is forced off, the same cutoff ComputerPlayer uses.
-            if (Damage < 3)
+            if (Damage < PlayingState.DamageMax)
             {
                 paddle.gravity = Math.Max(gamepad.Triggers.Right, gamepad.Triggers.Left);
                 if (paddle.gravity > 0)

@@ -18,11 +18,11 @@ namespace BrariRa.Pong
         /// <summary>
         /// The composite logo and reticle sound come 0.4 s after the spin stops at tf.
         /// </summary>
-        const float boopTime = 4f + 0.4f;
+        const float boopTime = tf + 0.4f;
         /// <summary>
         /// Two seconds after the spin ends the main menu replaces this state.
         /// </summary>
-        const float doneTime = 4f + 2.4f;
+        const float doneTime = tf + 2.4f;
         #region Attributes
 
         float opacity = 1;

@@ -607,12 +607,12 @@ namespace BrariRa.Pong
             if (world.BottomPaddle.IsExpanded)
             {
                 temp = this.expandedPaddleSprite;
-                minPaddleDim = (int)(0.28f * playingArea.Width);
+                minPaddleDim = (int)(Paddle.ExtendedLength * playingArea.Width);
             }
             else
             {
                 temp = this.paddleSprite;
-                minPaddleDim = (int)(0.2f * playingArea.Width);
+                minPaddleDim = (int)(Paddle.StandardLength * playingArea.Width);
             }
 
             TranslateFromDomain(world.BottomPaddle, ref destination, ref origin);
@@ -645,12 +645,12 @@ namespace BrariRa.Pong
             if (world.TopPaddle.IsExpanded)
             {
                 temp = this.expandedPaddleSprite;
-                minPaddleDim = (int)(0.28f * playingArea.Width);
+                minPaddleDim = (int)(Paddle.ExtendedLength * playingArea.Width);
             }
             else
             {
                 temp = this.paddleSprite;
-                minPaddleDim = (int)(0.2f * playingArea.Width);
+                minPaddleDim = (int)(Paddle.StandardLength * playingArea.Width);
             }
             temp = world.TopPaddle.IsExpanded ?
                 this.expandedPaddleSprite :
@@ -678,12 +678,12 @@ namespace BrariRa.Pong
             if (world.LeftPaddle.IsExpanded)
             {
                 temp = this.expandedPaddleSprite;
-                minPaddleDim = (int)(0.28f * playingArea.Width);
+                minPaddleDim = (int)(Paddle.ExtendedLength * playingArea.Width);
             }
             else
             {
                 temp = this.paddleSprite;
-                minPaddleDim = (int)(0.2f * playingArea.Width);
+                minPaddleDim = (int)(Paddle.StandardLength * playingArea.Width);
             }
             temp = world.LeftPaddle.IsExpanded ?
                 this.expandedPaddleSprite :
@@ -711,12 +711,12 @@ namespace BrariRa.Pong
             if (world.RightPaddle.IsExpanded)
             {
                 temp = this.expandedPaddleSprite;
-                minPaddleDim = (int)(0.28f * playingArea.Width);
+                minPaddleDim = (int)(Paddle.ExtendedLength * playingArea.Width);
             }
             else
             {
                 temp = this.paddleSprite;
-                minPaddleDim = (int)(0.2f * playingArea.Width);
+                minPaddleDim = (int)(Paddle.StandardLength * playingArea.Width);
             }
             temp = world.RightPaddle.IsExpanded ?
                 this.expandedPaddleSprite :

@@ -92,7 +92,7 @@ namespace BrariRa.Pong
             {
                 // Damage of 3 or more counts as knocked out, so healing from there is recorded as
                 // a revive for a human player.
-                if (owner.Damage >= 3)
+                if (owner.Damage >= PlayingState.DamageMax)
                 {
                     HumanPlayer player = owner as HumanPlayer;
                     if (player != null)
