@@ -112,31 +112,31 @@ namespace BrariRa.Pong
 
             // Only one A press is handled per frame, picked by AnyPlayerButtonClick. Pressing A
             // again on a seat already joined rebuilds its HumanPlayer.
-            Gamepad start = Gamepad.AnyPlayerButtonClick(Buttons.A);
-            if (start != null)
+            Gamepad joiner = Gamepad.AnyPlayerButtonClick(Buttons.A);
+            if (joiner != null)
             {
-                if (start == Gamepad.PlayerOne)
+                if (joiner == Gamepad.PlayerOne)
                 {
                     players[0] = new HumanPlayer(world.BottomPaddle, Gamepad.PlayerOne, PlayerIndex.One);
                     player1Ready = true;
                     hasplayers = true;
                     SoundManager.Instance.PlayFX(SoundFX.MenuNavigate);
                 }
-                else if (start == Gamepad.PlayerTwo)
+                else if (joiner == Gamepad.PlayerTwo)
                 {
                     players[1] = new HumanPlayer(world.TopPaddle, Gamepad.PlayerTwo, PlayerIndex.Two);
                     player2Ready = true;
                     hasplayers = true;
                     SoundManager.Instance.PlayFX(SoundFX.MenuNavigate);
                 }
-                else if (start == Gamepad.PlayerThree)
+                else if (joiner == Gamepad.PlayerThree)
                 {
                     players[2] = new HumanPlayer(world.LeftPaddle, Gamepad.PlayerThree, PlayerIndex.Three);
                     player3Ready = true;
                     hasplayers = true;
                     SoundManager.Instance.PlayFX(SoundFX.MenuNavigate);
                 }
-                else if (start == Gamepad.PlayerFour)
+                else if (joiner == Gamepad.PlayerFour)
                 {
                     players[3] = new HumanPlayer(world.RightPaddle, Gamepad.PlayerFour, PlayerIndex.Four);
                     player4Ready = true;

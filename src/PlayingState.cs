@@ -14,7 +14,7 @@ namespace BrariRa.Pong
         const int yodawgMax = 5;
         public const int DamageMax = 3;
         bool isReady;
-        Sprite[] planetDictionary = new Sprite[4];
+        Sprite[] planetSprites = new Sprite[4];
         PongWorld world;
         Game game;
         Sprite paddleSprite, expandedPaddleSprite;
@@ -333,9 +333,9 @@ namespace BrariRa.Pong
             // Update.
             for (int i = 0; i < animations.Count; i++)
                 animations[i].Update(gameTime);
-            for (int i = 0; i < planetDictionary.Length; ++i)
+            for (int i = 0; i < planetSprites.Length; ++i)
             {
-                planetDictionary[i].Update(gameTime);
+                planetSprites[i].Update(gameTime);
             }
             for (int i = 0; i < players.Length; ++i)
             {
@@ -387,17 +387,17 @@ namespace BrariRa.Pong
                 SoundManager.Instance.PlayFX(SoundFX.GameOver);
                 // Starts with all sides set and XORs out the winner's side. With no winner, for
                 // example when everyone is eliminated at once, all sides stay set.
-                Sides surviving = Sides.All;
+                Sides deadSides = Sides.All;
                 if (winner != null && winner.paddle == world.TopPaddle)
-                    surviving ^= Sides.Top;
+                    deadSides ^= Sides.Top;
                 else if (winner != null && winner.paddle == world.BottomPaddle)
-                    surviving ^= Sides.Bottom;
+                    deadSides ^= Sides.Bottom;
                 else if (winner != null && winner.paddle == world.LeftPaddle)
-                    surviving ^= Sides.Left;
+                    deadSides ^= Sides.Left;
                 else if (winner != null && winner.paddle == world.RightPaddle)
-                    surviving ^= Sides.Right;
+                    deadSides ^= Sides.Right;
 
-                return new WinState(this, game, surviving, winner, players);
+                return new WinState(this, game, deadSides, winner, players);
             }
             #endregion
 
@@ -450,7 +450,7 @@ namespace BrariRa.Pong
                 this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, gravityEffect);
                 // The planet image is chosen by the owner's current Damage, so each level of
                 // damage shows a more wrecked planet.
-                temp = planetDictionary[PaddleToPlayer(world.BottomPaddle).Damage];
+                temp = planetSprites[PaddleToPlayer(world.BottomPaddle).Damage];
                 origin.X = temp.SourceRectangle.Width / 2;
                 origin.Y = temp.SourceRectangle.Height / 2;
                 this.spriteBatch.Draw(
@@ -468,7 +468,7 @@ namespace BrariRa.Pong
                 #region Top Planet - Player 2
                 gravityEffect.Parameters["power"].SetValue(this.gravityPower2);
                 this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, gravityEffect);
-                temp = planetDictionary[PaddleToPlayer(world.TopPaddle).Damage];
+                temp = planetSprites[PaddleToPlayer(world.TopPaddle).Damage];
                 origin.X = temp.SourceRectangle.Width / 2;
                 origin.Y = temp.SourceRectangle.Height / 2;
                 this.spriteBatch.Draw(
@@ -486,7 +486,7 @@ namespace BrariRa.Pong
                 #region Left Planet - Player 3
                 gravityEffect.Parameters["power"].SetValue(this.gravityPower3);
                 this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, gravityEffect);
-                temp = planetDictionary[PaddleToPlayer(world.LeftPaddle).Damage];
+                temp = planetSprites[PaddleToPlayer(world.LeftPaddle).Damage];
                 origin.X = temp.SourceRectangle.Width / 2;
                 origin.Y = temp.SourceRectangle.Height / 2;
                 this.spriteBatch.Draw(
@@ -504,7 +504,7 @@ namespace BrariRa.Pong
                 #region Right Planet - Player 4
                 gravityEffect.Parameters["power"].SetValue(this.gravityPower4);
                 this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, gravityEffect);
-                temp = planetDictionary[PaddleToPlayer(world.RightPaddle).Damage];
+                temp = planetSprites[PaddleToPlayer(world.RightPaddle).Damage];
                 origin.X = temp.SourceRectangle.Width / 2;
                 origin.Y = temp.SourceRectangle.Height / 2;
                 this.spriteBatch.Draw(
@@ -764,10 +764,10 @@ namespace BrariRa.Pong
             paddleSprite = new StaticSprite(this.content.Load<Texture2D>("Finished Ship Base40000"));
             expandedPaddleSprite = new StaticSprite(this.content.Load<Texture2D>("Finished Ship Basewingextension0000"));
 
-            planetDictionary[0] = SpriteMetaData.BackgroundLoadSprite(new SpriteMetaData(SpriteType.LoopingFilmStrip, "Filmstrip\\Planet0_" + 0, 11, 400, 152, 70));
-            planetDictionary[1] = SpriteMetaData.BackgroundLoadSprite(new SpriteMetaData(SpriteType.LoopingFilmStrip, "Filmstrip\\Planet1_" + 0, 11, 400, 152, 70));
-            planetDictionary[2] = SpriteMetaData.BackgroundLoadSprite(new SpriteMetaData(SpriteType.LoopingFilmStrip, "Filmstrip\\Planet2_" + 0, 11, 400, 152, 70));
-            planetDictionary[3] = SpriteMetaData.BackgroundLoadSprite(new SpriteMetaData(SpriteType.LoopingFilmStrip, "Filmstrip\\Planet3_" + 0, 11, 400, 153, 70));
+            planetSprites[0] = SpriteMetaData.BackgroundLoadSprite(new SpriteMetaData(SpriteType.LoopingFilmStrip, "Filmstrip\\Planet0_" + 0, 11, 400, 152, 70));
+            planetSprites[1] = SpriteMetaData.BackgroundLoadSprite(new SpriteMetaData(SpriteType.LoopingFilmStrip, "Filmstrip\\Planet1_" + 0, 11, 400, 152, 70));
+            planetSprites[2] = SpriteMetaData.BackgroundLoadSprite(new SpriteMetaData(SpriteType.LoopingFilmStrip, "Filmstrip\\Planet2_" + 0, 11, 400, 152, 70));
+            planetSprites[3] = SpriteMetaData.BackgroundLoadSprite(new SpriteMetaData(SpriteType.LoopingFilmStrip, "Filmstrip\\Planet3_" + 0, 11, 400, 153, 70));
 
             background = SpriteMetaData.BackgroundLoadSprite(new SpriteMetaData(SpriteType.LoopingFilmStrip,
                 "Filmstrip\\Background_" + 0, 4, 1024, 768, 20));
@@ -990,7 +990,7 @@ namespace BrariRa.Pong
             }
             if (player.Damage >= DamageMax)
             {
-                // Clamped so Damage stays a valid index into planetDictionary (0..3), which Render
+                // Clamped so Damage stays a valid index into planetSprites (0..3), which Render
                 // uses to choose the planet frame.
                 player.Damage = DamageMax;
                 hp = player as HumanPlayer;

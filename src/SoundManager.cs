@@ -145,9 +145,9 @@ namespace BrariRa.Pong
         /// <summary>
         /// This cue is not tracked, so PauseFX, ResumeFX and StopFX never affect it.
         /// </summary>
-        public void PlayUninterruptibleFX(SoundFX shoopdawoop)
+        public void PlayUninterruptibleFX(SoundFX fx)
         {
-            Cue cue = soundBank.GetCue(fxCueNames[shoopdawoop]);
+            Cue cue = soundBank.GetCue(fxCueNames[fx]);
             cue.Play();
         }
 
