@@ -45,7 +45,7 @@ namespace BrariRa.Pong
         /// Lets the next game reuse names; without it names stay taken across games and the pool
         /// runs dry.
         /// </summary>
-        public new static void ClearUsedNames()
+        public static void ClearUsedNames()
         {
             usedNames.Clear();
         }

@@ -150,7 +150,7 @@ namespace BrariRa.Pong
                 paddleEffect.Parameters["pulse"].SetValue(.5f);
                 spriteBatch.Draw(paddleSprite.Texture, new Rectangle((int)(playerRectangles[player].X + playerRectangles[player].Width * 0.2f), (int)(playerRectangles[player].Y + playerRectangles[player].Height * 0.3f),
                     (int)(playerRectangles[player].Width * 0.6f), (int)(2*playerRectangles[player].Width /4)), paddleSprite.SourceRectangle, Color.White, 0f,
-                    new Vector2(0, (float)paddleSprite.SourceRectangle.Height), SpriteEffects.FlipVertically, 0f);
+                    new Vector2(0, paddleSprite.SourceRectangle.Height), SpriteEffects.FlipVertically, 0f);
                 spriteBatch.End();
                 spriteBatch.Begin();
                 spriteBatch.DrawString(font, player.Name, playerNamePositions[player], Color.White, 0f, new Vector2(font.MeasureString(player.Name).X / 2, font.MeasureString(player.Name).Y / 2), scale, SpriteEffects.None, 0f);

@@ -252,8 +252,7 @@ namespace BrariRa.Pong
             spriteBatch.Begin();
             // Drawn in the order bottom, top, left, right. The left and right quads go last and
             // cover the areas shared with the top and bottom quads.
-            bool playerOne = player1Ready;
-            if (playerOne)
+            if (player1Ready)
             {
                 spriteBatch.Draw(readySprite1.Texture, playerOneQuad, readySprite1.SourceRectangle, Color.White);
                 // Shows the signed-in gamertag for that controller, or a numbered default when
@@ -283,8 +282,7 @@ namespace BrariRa.Pong
                 spriteBatch.Draw(waitingSprite2.Texture, playerTwoQuad, waitingSprite2.SourceRectangle, Color.White);
             }
 
-            bool playerThree = player3Ready;
-            if (playerThree)
+            if (player3Ready)
             {
                 spriteBatch.Draw(readySprite3.Texture, playerThreeQuad, readySprite3.SourceRectangle, Color.White);
                 string playerThreeName = Gamer.SignedInGamers[PlayerIndex.Three] == null ? "Player 3" : Gamer.SignedInGamers[PlayerIndex.Three].Gamertag;

@@ -298,8 +298,8 @@ namespace BrariRa.Pong
 
             #region Ready
             // isReady is set before ReadyState is returned, so coming back to this state does not
-            // start another countdown. Line 321 clears it again once no balls are left, which
-            // triggers a fresh countdown.
+            // start another countdown. The game-over test below clears it again once no balls
+            // are left, which triggers a fresh countdown.
             if (!isReady)
             {
                 if (isFirstReady)
@@ -833,8 +833,8 @@ namespace BrariRa.Pong
             }
             else
             {
-                paddleRect.Width = (int)((float)width * 1.4f);
-                paddleRect.Height = (int)(width);
+                paddleRect.Width = (int)(width * 1.4f);
+                paddleRect.Height = width;
                 paddleRect.X = (int)(position.X);
                 paddleRect.Y = (int)(position.Y);
                 position.X = paddleSprite.Texture.Width / 2;
