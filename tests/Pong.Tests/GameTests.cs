@@ -64,10 +64,14 @@ namespace Pong.Tests
         /// </summary>
         private void SendBallPastBottomShip(PongWorld world)
         {
-            driver.Do(() =>
+            // Waits out the frame between a ball leaving and the next serve.
+            driver.Until(() =>
             {
+                if (world.Balls.Count == 0)
+                    return false;
                 world.Balls[0].Position = new Vector2(0.25f, 0.93f);
                 world.Balls[0].Velocity = new Vector2(0, 1);
+                return true;
             });
         }
 
@@ -280,8 +284,10 @@ namespace Pong.Tests
             driver.Do(() => driver.Pads.SetAxis(0, Axis.RightTrigger, short.MinValue));
             driver.Until(() => world.BottomPaddle.gravity == 0);
 
+            // A slow machine may let an earlier ball past the idle ship, so the hit is counted from here.
+            int damage = bottom.Damage;
             SendBallPastBottomShip(world);
-            driver.Until(() => bottom.Damage == 1);
+            driver.Until(() => bottom.Damage == damage + 1);
             Assert.NotEmpty(GameDriver.Field<List<OneTimeAnimation>>(match, "animations"));
 
             driver.Until(() => driver.State == match && world.Balls.Count == 1);
@@ -293,7 +299,7 @@ namespace Pong.Tests
                 tooFast.Velocity = new Vector2(3, 0);
             });
             driver.Until(() => !world.Balls.Contains(tooFast));
-            Assert.Equal(1, bottom.Damage);
+            Assert.Equal(damage + 1, bottom.Damage);
         }
 
         /// <summary>
@@ -364,7 +370,14 @@ namespace Pong.Tests
             PongWorld world = World(match);
             HumanPlayer human = (HumanPlayer)Players(match)[0];
 
-            // A press on the frame a new ball is served is not seen, so the code may be needed again.
+            // A press on the frame a new ball is served is not seen, and a slow machine takes long
+            // over the code, so the ball is held still at the centre and no power-up comes.
+            driver.Do(() =>
+            {
+                GameDriver.Set(world, "PowerUpProbability", -1000f);
+                world.Balls[0].Position = new Vector2(0.5f, 0.5f);
+                world.Balls[0].Velocity = Vector2.Zero;
+            });
             for (int attempt = 0; attempt < 3 && !world.BottomPaddle.IsExpanded; attempt++)
             {
                 foreach (Buttons button in Cheats.extendCheat)
