@@ -60,19 +60,30 @@ namespace Pong.Tests
         }
 
         /// <summary>
-        /// Puts the first ball just inside the bottom edge, away from the ship, heading out.
+        /// Puts the first ball at the given place and speed, waiting out the frame between a ball
+        /// leaving and the next serve; returns that ball.
         /// </summary>
-        private void SendBallPastBottomShip(PongWorld world)
+        private Ball PlaceBall(PongWorld world, Vector2 position, Vector2 velocity)
         {
-            // Waits out the frame between a ball leaving and the next serve.
+            Ball ball = null;
             driver.Until(() =>
             {
                 if (world.Balls.Count == 0)
                     return false;
-                world.Balls[0].Position = new Vector2(0.25f, 0.93f);
-                world.Balls[0].Velocity = new Vector2(0, 1);
+                ball = world.Balls[0];
+                ball.Position = position;
+                ball.Velocity = velocity;
                 return true;
             });
+            return ball;
+        }
+
+        /// <summary>
+        /// Puts the first ball just inside the bottom edge, away from the ship, heading out.
+        /// </summary>
+        private void SendBallPastBottomShip(PongWorld world)
+        {
+            PlaceBall(world, new Vector2(0.25f, 0.93f), new Vector2(0, 1));
         }
 
         private string Output(Action action)
@@ -291,13 +302,7 @@ namespace Pong.Tests
             Assert.NotEmpty(GameDriver.Field<List<OneTimeAnimation>>(match, "animations"));
 
             driver.Until(() => driver.State == match && world.Balls.Count == 1);
-            Ball tooFast = null;
-            driver.Do(() =>
-            {
-                tooFast = world.Balls[0];
-                tooFast.Position = new Vector2(0.5f, 0.5f);
-                tooFast.Velocity = new Vector2(3, 0);
-            });
+            Ball tooFast = PlaceBall(world, new Vector2(0.5f, 0.5f), new Vector2(3, 0));
             driver.Until(() => !world.Balls.Contains(tooFast));
             Assert.Equal(damage + 1, bottom.Damage);
         }
@@ -372,12 +377,8 @@ namespace Pong.Tests
 
             // A press on the frame a new ball is served is not seen, and a slow machine takes long
             // over the code, so the ball is held still at the centre and no power-up comes.
-            driver.Do(() =>
-            {
-                GameDriver.Set(world, "PowerUpProbability", -1000f);
-                world.Balls[0].Position = new Vector2(0.5f, 0.5f);
-                world.Balls[0].Velocity = Vector2.Zero;
-            });
+            driver.Do(() => GameDriver.Set(world, "PowerUpProbability", -1000f));
+            PlaceBall(world, new Vector2(0.5f, 0.5f), Vector2.Zero);
             for (int attempt = 0; attempt < 3 && !world.BottomPaddle.IsExpanded; attempt++)
             {
                 foreach (Buttons button in Cheats.extendCheat)
